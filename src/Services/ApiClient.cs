@@ -12,6 +12,12 @@ public record StorageInfo(int Count, long Bytes, long UsedBytes, long QuotaBytes
 /// <summary>Konto zalogowane w aplikacji: e-mail, czy plan PRO jest aktywny.</summary>
 public record AccountInfo(string? Email, bool IsPro, DateTime? ActiveUntil);
 
+/// <summary>Wynik wysyłki: link przy sukcesie, inaczej treść błędu, jego kod i stan schowka.</summary>
+public record UploadResult(bool Success, string? Url, string? Error, string? Code = null, StorageInfo? Storage = null);
+
+/// <summary>Odpowiedź sprawdzenia aktualizacji: najnowsza wersja, czy nowsza od tej, link do instalatora.</summary>
+public record UpdateInfo(string? LatestVersion, bool UpdateAvailable, string? SetupUrl);
+
 public class ApiClient
 {
     private readonly HttpClient _http = new() { Timeout = TimeSpan.FromSeconds(60) };

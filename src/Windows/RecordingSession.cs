@@ -45,7 +45,7 @@ public sealed class RecordingSession
         // Only one session at a time; Current stays set until Close clears it.
         if (Current is not null) return;
 
-        var picker = new CaptureOverlayWindow(CaptureService.CaptureVirtualScreen(), recordMode: true);
+        var picker = new CaptureOverlayWindow(CaptureService.CaptureVirtualScreen(), videoMode: true);
         picker.ShowDialog();
         // Cancelling the picker leaves no region, so no session is created.
         if (picker.SelectedRegion is not { } region) return;
