@@ -51,11 +51,14 @@ public static class CaptureService
         return rtb;
     }
 
-    public static void SavePng(BitmapSource bitmap, string path)
+    public static void SavePng(BitmapSource bitmap, string path) => File.WriteAllBytes(path, PngBytes(bitmap));
+
+    public static byte[] PngBytes(BitmapSource bitmap)
     {
         var encoder = new PngBitmapEncoder();
         encoder.Frames.Add(BitmapFrame.Create(bitmap));
-        using var fs = File.Create(path);
-        encoder.Save(fs);
+        using var ms = new MemoryStream();
+        encoder.Save(ms);
+        return ms.ToArray();
     }
 }

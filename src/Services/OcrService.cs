@@ -26,7 +26,7 @@ public static class OcrService
         if (engine is null) throw new LangMissingException(languageTag);
 
         using var stream = new global::Windows.Storage.Streams.InMemoryRandomAccessStream();
-        await stream.WriteAsync(PngBytes(image).AsBuffer());
+        await stream.WriteAsync(CaptureService.PngBytes(image).AsBuffer());
         stream.Seek(0);
         var decoder = await global::Windows.Graphics.Imaging.BitmapDecoder.CreateAsync(stream);
         using var bitmap = await decoder.GetSoftwareBitmapAsync();
@@ -42,18 +42,9 @@ public static class OcrService
         if (!Directory.Exists(tessdata)) throw new TessDataMissingException(tessdata);
 
         using var engine = new Tesseract.TesseractEngine(tessdata, "rus+eng");
-        using var pix = Tesseract.Pix.LoadFromMemory(PngBytes(image));
+        using var pix = Tesseract.Pix.LoadFromMemory(CaptureService.PngBytes(image));
         using var page = engine.Process(pix);
         var text = page.GetText()?.Trim();
         return string.IsNullOrEmpty(text) ? null : text;
-    }
-
-    private static byte[] PngBytes(BitmapSource image)
-    {
-        var encoder = new PngBitmapEncoder();
-        encoder.Frames.Add(BitmapFrame.Create(image));
-        using var ms = new MemoryStream();
-        encoder.Save(ms);
-        return ms.ToArray();
     }
 }
