@@ -31,9 +31,11 @@ public static class CaptureService
     }
 
     /// <summary>Renders <paramref name="element"/> at exactly the given pixel size, whatever
-    /// scaling its parents apply on screen.</summary>
+    /// scaling its parents apply on screen. It is laid out first, so a child added just before
+    /// (a committed text) is drawn with its content.</summary>
     public static BitmapSource RenderToBitmap(FrameworkElement element, int pixelWidth, int pixelHeight)
     {
+        element.UpdateLayout();
         var visual = new DrawingVisual();
         using (var dc = visual.RenderOpen())
         {

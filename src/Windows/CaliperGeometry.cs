@@ -54,12 +54,12 @@ public static class CaliperGeometry
     }
 
     /// <summary>The point of the ray from p1 at <paramref name="angleDeg"/> nearest to the target,
-    /// never behind p1.</summary>
+    /// at least <see cref="MinLength"/> along it, so a cursor behind p1 keeps the locked angle.</summary>
     public static Point LockAngleAt(Point p1, double angleDeg, Point target)
     {
         double rad = angleDeg * Math.PI / 180;
         double ux = Math.Cos(rad), uy = -Math.Sin(rad);
-        double t = Math.Max(0, (target.X - p1.X) * ux + (target.Y - p1.Y) * uy);
+        double t = Math.Max(MinLength, (target.X - p1.X) * ux + (target.Y - p1.Y) * uy);
         return new Point(p1.X + ux * t, p1.Y + uy * t);
     }
 

@@ -28,7 +28,6 @@ public class EditorView
     private readonly Canvas _paint;
     private readonly Grid _surface;
     private readonly Image _surfaceImage;
-    private double _annOffsetX, _annOffsetY;
 
     private Tool _tool = Tool.Pen;
     private System.Windows.Media.Color _strokeColor =
@@ -479,22 +478,19 @@ public class EditorView
 
     public void Relayout(BitmapSource image, double dx, double dy)
     {
-        _annOffsetX += dx;
-        // Offsets accumulate across relayouts: every annotation gets the same total shift from
-        // where it was drawn, not just this call's dx/dy. Two calls of (+10, 0) then (-4, 0) give
-        // a transform of (6, 0).
-        _annOffsetY += dy;
         _source = image;
         _surfaceImage.Source = image;
         _surface.Width = _paint.Width = image.PixelWidth;
         _surface.Height = _paint.Height = image.PixelHeight;
 
-        // One shared TranslateTransform is assigned to every child, so all annotations move
-        // together. Shapes drawn after this call get no transform until the next relayout.
-        var shift = new TranslateTransform(_annOffsetX, _annOffsetY);
-        foreach (var el in _paint.Children)
+        // Each annotation, those held for redo included, moves by this call's dx/dy on top of the
+        // shift it already has: one drawn after an earlier relayout is already in that crop's
+        // coordinates. Calls of (+10, 0) then (-4, 0) move a shape drawn before both by (6, 0) and
+        // one drawn between them by (-4, 0).
+        foreach (var el in _paint.Children.OfType<UIElement>().Concat(_redo.SelectMany(e => e.Elements)))
         {
-            if (el is UIElement ui) ui.RenderTransform = shift;
+            var had = el.RenderTransform as TranslateTransform;
+            el.RenderTransform = new TranslateTransform((had?.X ?? 0) + dx, (had?.Y ?? 0) + dy);
             // A blur rectangle samples the image through its brush Viewbox, in surface device px.
             // The Viewbox is moved by this call's delta so it keeps showing the same pixels it
             // covered before the image moved.
