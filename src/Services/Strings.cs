@@ -21,6 +21,9 @@ public class Strings
     public static Strings Current =>
         All.TryGetValue(App.Settings.Data.Language, out var s) ? s : All["en"];
 
+    /// <summary>The language codes a set of texts exists for.</summary>
+    public static IEnumerable<string> Languages => All.Keys;
+
     /// <summary>
     /// Tray menu entries and the tray icon tooltip.
     /// </summary>

@@ -23,7 +23,7 @@ public static class VideoUploader
                     r = await SendAsync(path, freeUp: true);
                     break;
                 case StorageChoice.BuyPro:
-                    OpenInBrowser(App.Settings.Data.ServerUrl.TrimEnd('/') + "/pro");
+                    await App.OpenWebAsync("pro");
                     return;
                 default:
                     return;   // the video stays in the temp folder
@@ -35,7 +35,7 @@ public static class VideoUploader
             Clipboard.SetText(r.Url);
             App.PlaySound();
             App.ShowBalloon("Calvotec", s.Uploaded);
-            if (App.Settings.Data.OpenVideoInBrowser) OpenInBrowser(r.Url);
+            if (App.Settings.Data.OpenVideoInBrowser) App.OpenInBrowser(r.Url);
             try { File.Delete(path); } catch { }
         }
         else if (r.Code == "FILE_TOO_LARGE")
@@ -49,11 +49,5 @@ public static class VideoUploader
     {
         try { return await App.Api.UploadFileAsync(path, "video/mp4", freeUp); }
         catch (Exception ex) { return new UploadResult(false, null, ex.Message); }
-    }
-
-    private static void OpenInBrowser(string url)
-    {
-        try { System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true }); }
-        catch { }
     }
 }

@@ -1,6 +1,7 @@
 // Replacement for the program's web service (device registration, log-in, account, uploads with
-// their storage quota, update checks), which cannot be had here. It serves only the endpoints
-// ApiClient calls, with the JSON names ApiClient reads, and keeps everything in memory.
+// their storage quota, update checks, and the two web pages the tray opens), which cannot be had
+// here. It serves only the endpoints the app calls, with the JSON names ApiClient reads, and keeps
+// everything in memory. PRO cannot be bought from it.
 //
 // Start options (ASP.NET configuration, so `--name value`):
 //   --urls http://127.0.0.1:5080                    loopback address to listen on
@@ -46,7 +47,16 @@ public static class Server
                 : Results.Unauthorized());
 
         api.MapPost("/auth/web-login", (HttpContext ctx) =>
-            store.AccountOf(ctx.Request) is not null ? Results.Ok(new { code = Store.NewToken() }) : Results.Unauthorized());
+            store.AccountOf(ctx.Request) is { } a ? Results.Ok(new { code = store.NewWebCode(a.Email) }) : Results.Unauthorized());
+
+        // The browser is logged in by a one-time code from /auth/web-login.
+        app.MapGet("/dashboard", (string? code) => Page("My screenshots", store.TakeWebCode(code) is { } a
+            ? $"<p>{Html(a.Email)}</p><ul>{string.Concat(store.GiftsOf("account:" + a.Email).Select(g => $"<li><a href=\"/i/{g.ShortId}\">{g.ShortId}</a></li>"))}</ul>"
+            : NotLoggedIn));
+
+        app.MapGet("/pro", (string? code) => Page("PRO", store.TakeWebCode(code) is { } a
+            ? $"<p>{Html(a.Email)}: {(a.IsPro ? "PRO" + (a.Until is { } u ? " until " + u.ToString("yyyy-MM-dd") : "") : "Free")}</p><p>PRO cannot be bought here.</p>"
+            : NotLoggedIn));
 
         api.MapPost("/gifts", async (HttpContext ctx) =>
         {
@@ -79,6 +89,13 @@ public static class Server
         return app;
     }
 
+    private const string NotLoggedIn = "<p>This browser is not logged in.</p>";
+
+    private static string Html(string text) => System.Net.WebUtility.HtmlEncode(text);
+
+    private static IResult Page(string title, string body) =>
+        Results.Content($"<!doctype html><title>{title}</title><h1>{title}</h1>{body}", "text/html");
+
     private record LoginRequest(string? Email, string? Password, string? DeviceToken);
     private record RefreshRequest(string? RefreshToken);
     private record CheckRequest(string? Version);
@@ -101,6 +118,8 @@ internal class Store
     private readonly HashSet<string> _devices = new();
     private readonly Dictionary<string, Session> _byAccess = new();
     private readonly Dictionary<string, Session> _byRefresh = new();
+    /// <summary>One-time web log-in codes and the e-mail each names.</summary>
+    private readonly Dictionary<string, string> _webCodes = new();
     /// <summary>Oldest first.</summary>
     private readonly List<Gift> _gifts = new();
     private readonly long _freeQuota, _proQuota;
@@ -158,6 +177,20 @@ internal class Store
         return s;
     }
 
+    public string NewWebCode(string email)
+    {
+        var code = NewToken();
+        lock (_gate) _webCodes[code] = email;
+        return code;
+    }
+
+    /// <summary>The account a web log-in code names; the code is spent.</summary>
+    public Account? TakeWebCode(string? code)
+    {
+        lock (_gate)
+            return code is not null && _webCodes.Remove(code, out var email) ? _accounts[email] : null;
+    }
+
     public Account? AccountOf(HttpRequest req)
     {
         var auth = req.Headers.Authorization.ToString();
@@ -185,7 +218,7 @@ internal class Store
     {
         lock (_gate)
         {
-            var mine = _gifts.Where(g => g.Owner == owner).ToList();
+            var mine = GiftsOf(owner);
             long used = mine.Sum(g => (long)g.Data.Length);
             bool pro = owner.StartsWith("account:") && _accounts[owner["account:".Length..]].IsPro;
             long quota = pro ? _proQuota : _freeQuota;
@@ -203,6 +236,11 @@ internal class Store
             _gifts.Add(gift);
             return Results.Ok(new { slug = NewToken(), shortId = gift.ShortId });
         }
+    }
+
+    public List<Gift> GiftsOf(string owner)
+    {
+        lock (_gate) return _gifts.Where(g => g.Owner == owner).ToList();
     }
 
     public Gift? Find(string shortId)
