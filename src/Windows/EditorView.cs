@@ -774,13 +774,7 @@ public class EditorView
                 Clipboard.SetText(r.Url);
                 App.PlaySound();
                 App.ShowBalloon("Calvotec", Strings.Current.Uploaded);
-                if (App.Settings.Data.OpenInBrowser)
-                {
-                    // UseShellExecute opens the link in the default browser.
-                    try { System.Diagnostics.Process.Start(
-                        new System.Diagnostics.ProcessStartInfo(r.Url) { UseShellExecute = true }); }
-                    catch { }
-                }
+                if (App.Settings.Data.OpenInBrowser) App.OpenInBrowser(r.Url);
                 Finished?.Invoke();
             }
             else
