@@ -79,14 +79,16 @@ public class SettingsService
             else
             {
                 // First run: legacy migration (HKCU Software\Calvotec\Language).
-                var lang = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Calvotec")?.GetValue("Language") as string;
+                using var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Calvotec");
+                var lang = key?.GetValue("Language") as string;
                 // Only these language codes are accepted; any other registry value keeps the
                 // default "en".
                 if (lang is "en" or "ru" or "fr" or "de" or "zh" or "ja")
                     s.Data.Language = lang;
             }
         }
-        catch { }
+        // A file that cannot be read is kept beside it, so the next save does not overwrite it.
+        catch { try { if (File.Exists(FilePath)) File.Copy(FilePath, FilePath + ".bak", true); } catch { } }
         return s;
     }
 

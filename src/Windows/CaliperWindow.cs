@@ -174,10 +174,10 @@ public class CaliperWindow : Window
         // A right-angle blade across the line at each end.
         var bladeEnds = new[]
         {
-            (p1: new Point(a.X - nx * BladeHalf, a.Y - ny * BladeHalf),
-             p2: new Point(a.X + nx * BladeHalf, a.Y + ny * BladeHalf)),
-            (p1: new Point(b.X - nx * BladeHalf, b.Y - ny * BladeHalf),
-             p2: new Point(b.X + nx * BladeHalf, b.Y + ny * BladeHalf)),
+            (p1: new Point(a.X - nx * BladeHalf * dpi, a.Y - ny * BladeHalf * dpi),
+             p2: new Point(a.X + nx * BladeHalf * dpi, a.Y + ny * BladeHalf * dpi)),
+            (p1: new Point(b.X - nx * BladeHalf * dpi, b.Y - ny * BladeHalf * dpi),
+             p2: new Point(b.X + nx * BladeHalf * dpi, b.Y + ny * BladeHalf * dpi)),
         };
         foreach (var (c1, c2) in bladeEnds)
         {

@@ -16,9 +16,9 @@ public static class Icons
     public static UIElement Get(string name, double size = 16, Brush? stroke = null, Brush? fill = null)
     {
         var (data, filled) = Glyphs[name];
-        // Stretch.Uniform keeps the aspect ratio, so a glyph whose bounds are not square is
-        // centred rather than distorted.
-        var path = new Path { Data = Geometry.Parse(data), Stretch = Stretch.Uniform };
+        // The path keeps the 24×24 frame of its data, so every glyph scales by the same factor
+        // and keeps its place in that frame.
+        var path = new Path { Data = Geometry.Parse(data), Width = 24, Height = 24 };
         if (filled)
         {
             // Filled glyphs take the fill brush first, then fall back to the stroke brush so a

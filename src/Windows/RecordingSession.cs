@@ -150,6 +150,10 @@ public sealed class RecordingSession
             }
             await VideoUploader.UploadAsync(svc.OutputPath!);
         }
+        catch (Exception ex)
+        {
+            MessageBox.Show(ex.Message, Strings.Current.UploadFailed, MessageBoxButton.OK, MessageBoxImage.Error);
+        }
         finally
         {
             // Dispose runs after deletion or upload on every path, including when the upload
