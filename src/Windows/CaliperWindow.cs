@@ -76,8 +76,8 @@ public class CaliperWindow : Window
         Content = _root;
 
         _hwnd = new System.Windows.Interop.WindowInteropHelper(this).EnsureHandle();
-        // WS_EX_TOOLWINDOW, so it stays out of Alt+Tab.
-        Calvotec.Services.NativeMethods.AddExStyle(_hwnd, 0x80);
+        // A tool window stays out of Alt+Tab.
+        NativeMethods.AddExStyle(_hwnd, NativeMethods.WS_EX_TOOLWINDOW);
 
         PreviewKeyDown += OnKey;
         _root.MouseMove += OnDragMove;

@@ -171,6 +171,6 @@ public class ModePickerWindow : Window
         y = Math.Clamp(y, area.Top, Math.Max(area.Top, area.Bottom - h));
         // Passing HWND_TOPMOST keeps the popup above other topmost windows; the 0, 0 size is
         // ignored because of the no-size flag.
-        NativeMethods.SetWindowPos(hwnd, NativeMethods.HWND_TOPMOST, x, y, 0, 0, 0x0001); // SWP_NOSIZE
+        NativeMethods.SetWindowPos(hwnd, NativeMethods.HWND_TOPMOST, x, y, 0, 0, NativeMethods.SWP_NOSIZE);
     }
 }

@@ -87,7 +87,7 @@ public class RecordingBarWindow : Window
 
         _time = new TextBlock
         {
-            Text = Format(300), FontFamily = new FontFamily("Consolas"), FontSize = 13,
+            Text = Format(RecordingService.MaxSeconds), FontFamily = new FontFamily("Consolas"), FontSize = 13,
             FontWeight = FontWeights.SemiBold, Foreground = Dark,
             VerticalAlignment = VerticalAlignment.Center, TextAlignment = TextAlignment.Center,
             Width = 46, Visibility = Visibility.Collapsed,

@@ -96,8 +96,8 @@ public sealed class RecordingSession
         _recording = true;
         _frame.Lock();
         _bar.SetRecording();
-        // 300 seconds is the five-minute cap that OnTick counts down from.
-        _bar.SetRemaining(300);
+        // The five-minute cap that OnTick counts down from.
+        _bar.SetRemaining(RecordingService.MaxSeconds);
         _clock.Restart();
         _timer.Start();
     }
@@ -113,7 +113,7 @@ public sealed class RecordingSession
     private void OnTick()
     {
         // The stopwatch halts while paused, so paused time does not count toward the cap.
-        int remaining = 300 - (int)_clock.Elapsed.TotalSeconds;
+        int remaining = RecordingService.MaxSeconds - (int)_clock.Elapsed.TotalSeconds;
         _bar.SetRemaining(remaining);
         // The tick keeps firing until FinishAsync stops the timer, but _finishing makes repeated
         // calls return at once.
