@@ -71,7 +71,7 @@ public sealed class RecordingService : IDisposable
         var cropX = clipped.Left - screen.Bounds.Left;
         var cropY = clipped.Top - screen.Bounds.Top;
         var device = ScreenRecorderLib.Recorder.GetDisplays()
-            .FirstOrDefault(d => string.Equals(((DisplayRecordingSource)d).DeviceName, screen.DeviceName, StringComparison.OrdinalIgnoreCase));
+            .FirstOrDefault(d => string.Equals(d.DeviceName, screen.DeviceName, StringComparison.OrdinalIgnoreCase));
         // Falls back to the main monitor when no recorder display matches the screen's device
         // name.
         var source = new DisplayRecordingSource(device?.DeviceName ?? DisplayRecordingSource.MainMonitor.DeviceName)

@@ -97,18 +97,18 @@ public class CaliperWindow : Window
     protected override void OnDpiChanged(DpiScale oldDpi, DpiScale newDpi)
     {
         base.OnDpiChanged(oldDpi, newDpi);
-        Dispatcher.BeginInvoke((Action)Reposition);
+        Dispatcher.BeginInvoke(Reposition);
     }
 
     private double Scale()
     {
-        var dpi = Calvotec.Services.NativeMethods.GetDpiForWindow(_hwnd);
+        var dpi = NativeMethods.GetDpiForWindow(_hwnd);
         return dpi == 0 ? 1 : dpi / 96.0;
     }
 
     private static Point CursorPx()
     {
-        Calvotec.Services.NativeMethods.GetCursorPos(out var p);
+        NativeMethods.GetCursorPos(out var p);
         return new Point(p.X, p.Y);
     }
 
@@ -132,8 +132,8 @@ public class CaliperWindow : Window
         // x=10 still gets a width of 2*margin+1.
         _w = (int)Math.Abs(P2.X - P1.X) + 2 * margin + 1;
         _h = (int)Math.Abs(P2.Y - P1.Y) + 2 * margin + 1;
-        Calvotec.Services.NativeMethods.SetWindowPos(_hwnd, Calvotec.Services.NativeMethods.HWND_TOPMOST, _ox, _oy, _w, _h,
-            Calvotec.Services.NativeMethods.SWP_NOACTIVATE);
+        NativeMethods.SetWindowPos(_hwnd, NativeMethods.HWND_TOPMOST, _ox, _oy, _w, _h,
+            NativeMethods.SWP_NOACTIVATE);
         _root.Width = _w;
         _root.Height = _h;
         // The window content is laid out in raw pixels. Scaling the root by 1/dpi cancels WPF's
@@ -401,12 +401,9 @@ public class CaliperWindow : Window
 
         // Units
         var units = new MenuItem { Header = s.RulerUnits };
-        foreach (var (u, label) in new[] { ("px", s.RulerUnitPx), ("in", s.RulerUnitIn),
-                                           ("cm", s.RulerUnitCm), ("custom", d.RulerCustomName is { Length: > 0 } c ? $"{s.RulerUnitCustom} — {c}" : s.RulerUnitCustom) })
+        foreach (var (unit, label) in new[] { ("px", s.RulerUnitPx), ("in", s.RulerUnitIn),
+                                              ("cm", s.RulerUnitCm), ("custom", d.RulerCustomName is { Length: > 0 } c ? $"{s.RulerUnitCustom} — {c}" : s.RulerUnitCustom) })
         {
-            // The loop variable is copied into a local so that each Click handler captures its own
-            // value.
-            string unit = u;
             var mi = new MenuItem { Header = label, IsCheckable = true, IsChecked = d.RulerUnit == unit };
             mi.Click += (_, _) => SetUnit(unit);
             units.Items.Add(mi);

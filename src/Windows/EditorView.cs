@@ -198,9 +198,8 @@ public class EditorView
         var grid = new WrapPanel { Orientation = System.Windows.Controls.Orientation.Horizontal, Width = 192, Margin = new Thickness(4) };
         foreach (var c in Palette)
         {
-            var col = c;
-            var swatch = new Button { Width = 28, Height = 28, Margin = new Thickness(2), Padding = new Thickness(0), Background = System.Windows.Media.Brushes.Transparent, BorderThickness = new Thickness(0), Cursor = System.Windows.Input.Cursors.Hand, Content = Dot(col, 18) };
-            swatch.Click += (_, _) => SetColor(col);
+            var swatch = new Button { Width = 28, Height = 28, Margin = new Thickness(2), Padding = new Thickness(0), Background = System.Windows.Media.Brushes.Transparent, BorderThickness = new Thickness(0), Cursor = System.Windows.Input.Cursors.Hand, Content = Dot(c, 18) };
+            swatch.Click += (_, _) => SetColor(c);
             grid.Children.Add(swatch);
         }
         palettePanel.Children.Add(grid);
@@ -364,7 +363,7 @@ public class EditorView
     /// </summary>
     private static Border RoundBar(Panel panel)
     {
-        var b = new Border
+        return new Border
         {
             Child = panel,
             CornerRadius = new CornerRadius(10),
@@ -372,7 +371,6 @@ public class EditorView
             Padding = new Thickness(4),
             Effect = new DropShadowEffect { BlurRadius = 12, ShadowDepth = 2, Opacity = 0.4, Color = System.Windows.Media.Colors.Black },
         };
-        return b;
     }
 
     // ---------- undo/redo ----------

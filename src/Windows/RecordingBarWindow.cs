@@ -227,11 +227,7 @@ public class RecordingBarWindow : Window
         list.Children.Add(PickerRow(_s.AudioOff, _s.AudioNotConnected, current == null, () => pick(null)));
         list.Children.Add(PickerRow(_s.AudioDefault, def?.Name ?? _s.AudioNotConnected, current == "", () => pick("")));
         foreach (var dev in all)
-        {
-            // Copied into a local so each row's click captures its own device id.
-            var id = dev.Id;
-            list.Children.Add(PickerRow(dev.Name, null, current == id, () => pick(id)));
-        }
+            list.Children.Add(PickerRow(dev.Name, null, current == dev.Id, () => pick(dev.Id)));
 
         popup.Child = new Border
         {

@@ -8,7 +8,6 @@ using System.Windows.Media;
 using Calvotec.Services;
 using Rectangle = System.Drawing.Rectangle;
 using Grip = System.Windows.Shapes.Rectangle;
-using WinPoint = System.Windows.Point;
 
 namespace Calvotec.Windows;
 

@@ -4,8 +4,6 @@ using System.Drawing;
 using System.Windows;
 using System.Windows.Threading;
 using Calvotec.Services;
-using WinRect = System.Windows.Rect;
-using WinSize = System.Windows.Size;
 
 namespace Calvotec.Windows;
 
@@ -148,7 +146,7 @@ public sealed class RecordingSession
                 svc.DeleteFile();
                 return;
             }
-            await VideoUploader.UploadAsync(svc.OutputPath!);
+            await VideoUploader.UploadAsync(svc.OutputPath);
         }
         catch (Exception ex)
         {
