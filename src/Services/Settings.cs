@@ -15,7 +15,7 @@ public class SettingsData
     public string? ApiBaseUrl { get; set; }
     public string? WebBaseUrl { get; set; }
     public string Hotkey { get; set; } = "PrintScreen";
-    /// <summary>Board folder to save uploads into; null = default.</summary>
+    /// <summary>Folder the editor's Save dialog opens in; null = Pictures\Calvotec.</summary>
     public string? SaveFolder { get; set; }
     public string Language { get; set; } = "en";
     public bool RunAtStartup { get; set; } = true;

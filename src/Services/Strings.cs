@@ -158,7 +158,7 @@ public class Strings
     /// </summary>
     public required string SettingsProUntil { get; init; }
     public required string SettingsSave { get; init; }
-    public required string SettingsLoggedOut { get; init; }
+    public required string SettingsLogout { get; init; }
     public required string SettingsNavAccount { get; init; }
     public required string SettingsNavGeneral { get; init; }
     public required string SettingsNavScreenshots { get; init; }
@@ -274,7 +274,7 @@ public class Strings
             SettingsAccount = "Account", SettingsEmail = "Email", SettingsPassword = "Password",
             SettingsLogin = "Log in", SettingsLoggedIn = "Logged in", SettingsAnonymous = "Anonymous (device token)",
             SettingsLoggedInAs = "Logged in as\n{0}", SettingsFreeAccount = "Free account", SettingsProUntil = "PRO account — until {0}",
-            SettingsSave = "Save and close", SettingsLoggedOut = "Log out", SettingsNavAccount = "Account & PRO",
+            SettingsSave = "Save and close", SettingsLogout = "Log out", SettingsNavAccount = "Account & PRO",
             SettingsNavGeneral = "General", SettingsNavScreenshots = "Screenshots", SettingsNavVideo = "Video recording",
             SettingsNavRulers = "Rulers", SettingsSaveFolder = "Save folder", SettingsBrowse = "Browse…",
             SettingsRulerPxPerUnit = "Pixels per unit", SettingsRulerResetPos = "Reset launcher position",
@@ -326,7 +326,7 @@ public class Strings
             SettingsAccount = "Аккаунт", SettingsEmail = "Email", SettingsPassword = "Пароль", SettingsLogin = "Войти",
             SettingsLoggedIn = "Вы вошли", SettingsAnonymous = "Анонимно (device token)",
             SettingsLoggedInAs = "Вы вошли как\n{0}", SettingsFreeAccount = "Бесплатный аккаунт", SettingsProUntil = "PRO аккаунт — до {0}",
-            SettingsSave = "Сохранить и закрыть", SettingsLoggedOut = "Выйти", SettingsNavAccount = "Аккаунт и PRO",
+            SettingsSave = "Сохранить и закрыть", SettingsLogout = "Выйти", SettingsNavAccount = "Аккаунт и PRO",
             SettingsNavGeneral = "Общие", SettingsNavScreenshots = "Скриншоты", SettingsNavVideo = "Запись видео",
             SettingsNavRulers = "Линейки", SettingsSaveFolder = "Папка сохранения", SettingsBrowse = "Обзор…",
             SettingsRulerPxPerUnit = "Пикселей на единицу", SettingsRulerResetPos = "Сбросить позицию кнопки",
@@ -378,7 +378,7 @@ public class Strings
             SettingsAccount = "Compte", SettingsEmail = "E-mail", SettingsPassword = "Mot de passe", SettingsLogin = "Se connecter",
             SettingsLoggedIn = "Connecté", SettingsAnonymous = "Anonyme (device token)",
             SettingsLoggedInAs = "Connecté en tant que\n{0}", SettingsFreeAccount = "Compte gratuit", SettingsProUntil = "Compte PRO — jusqu'au {0}",
-            SettingsSave = "Enregistrer et fermer", SettingsLoggedOut = "Se déconnecter", SettingsNavAccount = "Compte et PRO",
+            SettingsSave = "Enregistrer et fermer", SettingsLogout = "Se déconnecter", SettingsNavAccount = "Compte et PRO",
             SettingsNavGeneral = "Général", SettingsNavScreenshots = "Captures", SettingsNavVideo = "Enregistrement vidéo",
             SettingsNavRulers = "Règles", SettingsSaveFolder = "Dossier de sauvegarde", SettingsBrowse = "Parcourir…",
             SettingsRulerPxPerUnit = "Pixels par unité", SettingsRulerResetPos = "Réinitialiser la position",
@@ -430,7 +430,7 @@ public class Strings
             SettingsAccount = "Konto", SettingsEmail = "E-Mail", SettingsPassword = "Passwort", SettingsLogin = "Anmelden",
             SettingsLoggedIn = "Angemeldet", SettingsAnonymous = "Anonym (device token)",
             SettingsLoggedInAs = "Angemeldet als\n{0}", SettingsFreeAccount = "Kostenloses Konto", SettingsProUntil = "PRO-Konto — bis {0}",
-            SettingsSave = "Speichern und schließen", SettingsLoggedOut = "Abmelden", SettingsNavAccount = "Konto und PRO",
+            SettingsSave = "Speichern und schließen", SettingsLogout = "Abmelden", SettingsNavAccount = "Konto und PRO",
             SettingsNavGeneral = "Allgemein", SettingsNavScreenshots = "Screenshots", SettingsNavVideo = "Videoaufnahme",
             SettingsNavRulers = "Lineale", SettingsSaveFolder = "Speicherordner", SettingsBrowse = "Durchsuchen…",
             SettingsRulerPxPerUnit = "Pixel pro Einheit", SettingsRulerResetPos = "Position zurücksetzen",
@@ -481,7 +481,7 @@ public class Strings
             SettingsAccount = "账户", SettingsEmail = "邮箱", SettingsPassword = "密码", SettingsLogin = "登录",
             SettingsLoggedIn = "已登录", SettingsAnonymous = "匿名（设备令牌）",
             SettingsLoggedInAs = "已登录为\n{0}", SettingsFreeAccount = "免费账户", SettingsProUntil = "PRO 账户 — 有效期至 {0}",
-            SettingsSave = "保存并关闭", SettingsLoggedOut = "退出登录", SettingsNavAccount = "账户与 PRO",
+            SettingsSave = "保存并关闭", SettingsLogout = "退出登录", SettingsNavAccount = "账户与 PRO",
             SettingsNavGeneral = "常规", SettingsNavScreenshots = "截图", SettingsNavVideo = "视频录制",
             SettingsNavRulers = "标尺", SettingsSaveFolder = "保存文件夹", SettingsBrowse = "浏览…",
             SettingsRulerPxPerUnit = "每单位像素数", SettingsRulerResetPos = "重置按钮位置",
@@ -533,7 +533,7 @@ public class Strings
             SettingsAccount = "アカウント", SettingsEmail = "メール", SettingsPassword = "パスワード",
             SettingsLogin = "ログイン", SettingsLoggedIn = "ログイン中", SettingsAnonymous = "匿名（デバイストークン）",
             SettingsLoggedInAs = "ログイン中:\n{0}", SettingsFreeAccount = "無料アカウント", SettingsProUntil = "PROアカウント — {0} まで",
-            SettingsSave = "保存して閉じる", SettingsLoggedOut = "ログアウト", SettingsNavAccount = "アカウントとPRO",
+            SettingsSave = "保存して閉じる", SettingsLogout = "ログアウト", SettingsNavAccount = "アカウントとPRO",
             SettingsNavGeneral = "一般", SettingsNavScreenshots = "スクリーンショット", SettingsNavVideo = "画面録画",
             SettingsNavRulers = "定規", SettingsSaveFolder = "保存フォルダー", SettingsBrowse = "参照…",
             SettingsRulerPxPerUnit = "1単位あたりのピクセル数", SettingsRulerResetPos = "ボタン位置をリセット",

@@ -191,7 +191,7 @@ public class EditorView
             SaveStroke();
             _colorBtn.Content = Dot(c);
             var brush = new SolidColorBrush(c);
-            foreach (var bar2 in samples) bar2.Fill = brush;
+            foreach (var sample in samples) sample.Fill = brush;
             colorPopup.IsOpen = false;
         }
 

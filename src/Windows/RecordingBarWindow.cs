@@ -213,7 +213,7 @@ public class RecordingBarWindow : Window
 
         // Every choice is saved at once and closes the popup; the tile icons are then recomputed
         // from settings, not from the value picked.
-        void pick(string? value)
+        void Pick(string? value)
         {
             if (system) d.RecSystemAudio = value;
             else d.RecMicrophone = value;
@@ -224,10 +224,10 @@ public class RecordingBarWindow : Window
 
         // Rows are marked selected against the raw saved value, so a saved id whose device is gone
         // marks no row.
-        list.Children.Add(PickerRow(_s.AudioOff, _s.AudioNotConnected, current == null, () => pick(null)));
-        list.Children.Add(PickerRow(_s.AudioDefault, def?.Name ?? _s.AudioNotConnected, current == "", () => pick("")));
+        list.Children.Add(PickerRow(_s.AudioOff, _s.AudioNotConnected, current == null, () => Pick(null)));
+        list.Children.Add(PickerRow(_s.AudioDefault, def?.Name ?? _s.AudioNotConnected, current == "", () => Pick("")));
         foreach (var dev in all)
-            list.Children.Add(PickerRow(dev.Name, null, current == dev.Id, () => pick(dev.Id)));
+            list.Children.Add(PickerRow(dev.Name, null, current == dev.Id, () => Pick(dev.Id)));
 
         popup.Child = new Border
         {

@@ -137,7 +137,7 @@ public class SettingsWindow : Window
             _account.Children.Add(Text(account.IsPro
                 ? string.Format(s.SettingsProUntil, account.ActiveUntil?.ToShortDateString())
                 : s.SettingsFreeAccount));
-        _account.Children.Add(Act(s.SettingsLoggedOut, () =>
+        _account.Children.Add(Act(s.SettingsLogout, () =>
         {
             d.AccessToken = d.RefreshToken = null;
             App.Settings.Save();
