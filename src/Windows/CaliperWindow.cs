@@ -172,12 +172,13 @@ public class CaliperWindow : Window
         AddLine(a, b, new SolidColorBrush(Color.FromArgb(0xB0, _color.R, _color.G, _color.B)), 1);
 
         // A right-angle blade across the line at each end.
+        double blade = BladeHalf * dpi;
         var bladeEnds = new[]
         {
-            (p1: new Point(a.X - nx * BladeHalf * dpi, a.Y - ny * BladeHalf * dpi),
-             p2: new Point(a.X + nx * BladeHalf * dpi, a.Y + ny * BladeHalf * dpi)),
-            (p1: new Point(b.X - nx * BladeHalf * dpi, b.Y - ny * BladeHalf * dpi),
-             p2: new Point(b.X + nx * BladeHalf * dpi, b.Y + ny * BladeHalf * dpi)),
+            (p1: new Point(a.X - nx * blade, a.Y - ny * blade),
+             p2: new Point(a.X + nx * blade, a.Y + ny * blade)),
+            (p1: new Point(b.X - nx * blade, b.Y - ny * blade),
+             p2: new Point(b.X + nx * blade, b.Y + ny * blade)),
         };
         foreach (var (c1, c2) in bladeEnds)
         {
